@@ -11,6 +11,7 @@ namespace CP_Load
 	    double liveLoad;
 	    double supportWeight;
 	    double safetyFactor;
+	    string message;
 
 
 	    public settings_vm()
@@ -45,6 +46,15 @@ namespace CP_Load
 	        {
 	            safetyFactor = value;
 	            OnPropertyChanged("SafetyFactor");
+	        }
+	    }
+	    public string Message
+	    {
+	        get { return message; }
+	        set
+	        {
+	            message = value;
+	            OnPropertyChanged("Message");
 	        }
 	    }
 	    /// <summary>
