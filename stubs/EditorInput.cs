@@ -102,6 +102,8 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             Console.Write(prompt);
             string answer = Console.ReadLine();
+            if (Console.IsInputRedirected)
+                Console.WriteLine(answer); // as the command line shows what was typed
             ids = null;
             if (string.IsNullOrWhiteSpace(answer))
                 return PromptStatus.Cancel;
