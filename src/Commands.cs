@@ -68,7 +68,7 @@ namespace CP_Load
 
 
 
-            if (!HelperFunctions.handleCurve(conv_id, loadElements, selected.Count() - selected.Count(x => x == conv_id)))
+            if (HelperFunctions.handleCurve(conv_id, loadElements, selected.Count() - selected.Count(x => x == conv_id)))
             {
                 return;
             }
