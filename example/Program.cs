@@ -45,8 +45,10 @@ namespace Example
             Insert(conveyor, motor, 4500, 100, 0);
             // Placed at (10000, 5000) and turned 90°, so its x axis runs up the drawing.
             Insert(ModelSpaceId(db), conveyor, 10000, 5000, Math.PI / 2);
+            // Half a unit past 500, 3000 and 5500 along it: CP_Load truncates each support's x,
+            // so a support right on a whole number could come out one less by rounding error.
             foreach (int x in new[] { 500, 3000, 5500 })
-                Insert(ModelSpaceId(db), support, 10000, 5000 + x, 0);
+                Insert(ModelSpaceId(db), support, 10000, 5000.5 + x, 0);
 
             ObjectId drive = Block(db, "BGH_CRV_M06_DriveStation_Left90_W800_R1000_InnerHead",
                 new Line(new Point3d(-300, -400, 0), new Point3d(300, 400, 0)));
