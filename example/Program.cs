@@ -85,8 +85,7 @@ namespace Example
         public static ObjectId Insert(ObjectId owner, ObjectId block, double x, double y, double rotation)
         {
             var reference = new BlockReference(new Point3d(x, y, 0), block) { Rotation = rotation };
-            ObjectId id = Open<BlockTableRecord>(owner).AppendEntity(reference);
-            return id;
+            return Open<BlockTableRecord>(owner).AppendEntity(reference);
         }
 
         public static ObjectId ModelSpaceId(Database db)

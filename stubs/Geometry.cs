@@ -126,7 +126,7 @@ namespace Autodesk.AutoCAD.Geometry
         public Matrix3d Inverse()
         {
             var a = (double[])m.Clone();
-            var inverse = Displacement(new Vector3d(0, 0, 0)).m;
+            var inverse = Displacement(new Vector3d(0, 0, 0)).m; // the identity
             for (int column = 0; column < 4; column++)
             {
                 int pivot = column;
