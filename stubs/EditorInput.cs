@@ -3,7 +3,6 @@
 // hexadecimal as the host prints them; only the members CP_Load calls.
 using System;
 using System.Globalization;
-using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace Autodesk.AutoCAD.EditorInput
