@@ -206,11 +206,11 @@ namespace CP_Load
 
                     // The end is found by transforming the block-local length, so only the x of
                     // each end is kept; a rotated or mirrored block can give an end x less than
-                    // its start.
+                    // its start, so the smaller x is taken as the start.
                     Point3d p2 = new Point3d(length, 0, 0).TransformBy(trans);
 
 
-                    UniformLoad ul = new UniformLoad((int)p1.X, (int)p2.X, unit_load);
+                    UniformLoad ul = new UniformLoad((int)Math.Min(p1.X, p2.X), (int)Math.Max(p1.X, p2.X), unit_load);
 
                     User_Functions.User_Handler.WriteLine($"{new string(' ', 20)}{ul}");
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Example;
 using Xunit;
 
 namespace CP_Load.Tests
@@ -35,11 +36,13 @@ namespace CP_Load.Tests
             Assert.Equal("no load elements identified.", error);
         }
 
-        static (LoadProcessor processor, bool parsed, string message) Parse(params (string block, double x, Entity[] geometry)[] parts)
+        static (LoadProcessor processor, bool parsed, string message) Parse(params (string block, double x, Entity[] geometry)[] parts) =>
+            Parse(Drawings.Conveyor(Drawings.New(), parts));
+
+        static (LoadProcessor processor, bool parsed, string message) Parse(ObjectId conveyor)
         {
-            Database db = Drawings.New();
             var parser = new ConveyorLoadParser();
-            Assert.True(parser.InitConveyor(Drawings.Conveyor(db, parts), out _));
+            Assert.True(parser.InitConveyor(conveyor, out _));
             var processor = new LoadProcessor();
             string message = null;
             bool parsed = parser.GetLoadElements().All(e => processor.TryParseLoadElement(e.Item2, e.Item1, out message));
@@ -70,6 +73,14 @@ namespace CP_Load.Tests
 
             Assert.Equal(new[] { "2000 620" }, left.Select(p => $"{p.LoadX} {p.LoadValue}"));
             Assert.Equal(new[] { "3000 120", "4000 620" }, right.Select(p => $"{p.LoadX} {p.LoadValue}"));
+
+            // The same frame turned half round at 6000 runs back to 0 and loads the span alike.
+            Database db = Drawings.New();
+            ObjectId conveyor = Program.Block(db, "CONVEYOR");
+            Program.Insert(conveyor, Program.Block(db, "FRAME_L6000", Drawings.Box(100)), 6000, 0, Math.PI);
+            var turned = Parse(Program.Insert(Program.ModelSpaceId(db), conveyor, 0, 0, 0));
+            Assert.True(turned.parsed);
+            Assert.Equal(new[] { "2000 620" }, turned.processor.ExtractPointLoads(1000, 3000).Select(p => $"{p.LoadX} {p.LoadValue}"));
         }
     }
 }
