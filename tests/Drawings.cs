@@ -18,11 +18,15 @@ namespace CP_Load.Tests
         public static Database New() => Application.DocumentManager.Add("").Database;
 
         /// <summary>A conveyor block at the origin holding references of the named blocks at the given x.</summary>
-        public static ObjectId Conveyor(Database db, params (string block, double x, Entity[] geometry)[] parts)
+        public static ObjectId Conveyor(Database db, params (string block, double x, Entity[] geometry)[] parts) =>
+            Conveyor(db, parts.Select(p => (p.block, p.x, 0.0, p.geometry)).ToArray());
+
+        /// <summary>The same, each block turned by rotation (radians) about its insertion point.</summary>
+        public static ObjectId Conveyor(Database db, params (string block, double x, double rotation, Entity[] geometry)[] parts)
         {
             ObjectId conveyor = Program.Block(db, "CONVEYOR");
             foreach (var part in parts)
-                Program.Insert(conveyor, Program.Block(db, part.block, part.geometry), part.x, 0, 0);
+                Program.Insert(conveyor, Program.Block(db, part.block, part.geometry), part.x, 0, part.rotation);
             return Program.Insert(Program.ModelSpaceId(db), conveyor, 0, 0, 0);
         }
 

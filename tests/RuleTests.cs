@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using Example;
 using Xunit;
 
 namespace CP_Load.Tests
@@ -75,10 +74,7 @@ namespace CP_Load.Tests
             Assert.Equal(new[] { "3000 120", "4000 620" }, right.Select(p => $"{p.LoadX} {p.LoadValue}"));
 
             // The same frame turned half round at 6000 runs back to 0 and loads the span alike.
-            Database db = Drawings.New();
-            ObjectId conveyor = Program.Block(db, "CONVEYOR");
-            Program.Insert(conveyor, Program.Block(db, "FRAME_L6000", Drawings.Box(100)), 6000, 0, Math.PI);
-            var turned = Parse(Program.Insert(Program.ModelSpaceId(db), conveyor, 0, 0, 0));
+            var turned = Parse(Drawings.Conveyor(Drawings.New(), ("FRAME_L6000", 6000, Math.PI, Drawings.Box(100))));
             Assert.True(turned.parsed);
             Assert.Equal(new[] { "2000 620" }, turned.processor.ExtractPointLoads(1000, 3000).Select(p => $"{p.LoadX} {p.LoadValue}"));
         }
