@@ -124,7 +124,7 @@ namespace CP_Load
             double liveLoad = CP_Load.Properties.Settings.Default.LiveLoad;
             double supportW = CP_Load.Properties.Settings.Default.SupportWeight;
             double sf = CP_Load.Properties.Settings.Default.SafetyFactor;
-            int beltWidth = 24; // inch;
+            int sideFrameLoad = 24; // per 1000 units, as on a curve
 
            
 
@@ -133,11 +133,11 @@ namespace CP_Load
             // Reaction arrays are sized to a fixed limit rather than the support count, so more
             // supports than this limit ends the command without output.
             int[] supports = selectedLoc.ToArray();
-            int MaxConveyorLength = 100;
-            int[] reaction_up = new int[MaxConveyorLength];
-            int[] reaction_down = new int[MaxConveyorLength];
+            int maxSupports = 100;
+            int[] reaction_up = new int[maxSupports];
+            int[] reaction_down = new int[maxSupports];
 
-            if (supports.Count() > MaxConveyorLength)
+            if (supports.Count() > maxSupports)
                 return;
 
             // main loop
@@ -154,7 +154,7 @@ namespace CP_Load
                 int rightBoundary = (i == (selectedLoc.Count - 2)) ? 25000 : supports[i + 1];
 
                 // 2. extract all loading within this boundary : uniform load and point load                                                                                    // 3. calculate reactions based on the loadings
-                var onSegmentLoads = processor.ExtractPointLoads(leftBoundary, rightBoundary, liveLoad + beltWidth);
+                var onSegmentLoads = processor.ExtractPointLoads(leftBoundary, rightBoundary, liveLoad + sideFrameLoad);
 
                 foreach (PointLoad pl in onSegmentLoads)
                 {

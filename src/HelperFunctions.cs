@@ -227,40 +227,40 @@ namespace CP_Load
             
             //Do Math stuff from here
             
-            double ringLoad = double.Parse(radius);
+            double ringRadius = double.Parse(radius);
             // The parts matched digits only, so these parses take plain integers.
             double ringAngle = double.Parse(angle);
-            Double frameWidth = double.Parse(width);
+            double frameWidth = double.Parse(width);
             
             // uniform_load scales with the curve angle, bulk_load does not, and both scale with
             // width/1000. With uniform 2, angle 90, bulk 20 and width 800 this gives (180 + 20) ×
             // 0.8 = 160.
-            double uniformPerMetre = item.Item1.uniform_load*ringAngle+item.Item1.bulk_load;
+            double bodyLoad = item.Item1.uniform_load*ringAngle+item.Item1.bulk_load;
             
-            uniformPerMetre *= frameWidth / 1000;
+            bodyLoad *= frameWidth / 1000;
             
-            $"Frame Weight : {uniformPerMetre}".WriteLine();
+            $"Frame Weight : {bodyLoad}".WriteLine();
             
             // Arc length on the radius: radius 1000 with angle 90 gives 1570.8.
-            double rotatedLength = ringLoad * Math.PI * ringAngle / 180;
+            double rotatedLength = ringRadius * Math.PI * ringAngle / 180;
             double liveLoad = Properties.Settings.Default.LiveLoad * rotatedLength / 1000;
             
             $"Live Load : {liveLoad}".WriteLine();
             
-            uniformPerMetre += liveLoad;
+            bodyLoad += liveLoad;
             
             // Side frames add 24 per 1000 units of arc, so 1570.8 gives 37.7.
             double sideFrameLoad = 24 * rotatedLength / 1000;
             
             $"SideFrame Load : {sideFrameLoad}".WriteLine();
             
-            uniformPerMetre += sideFrameLoad;
+            bodyLoad += sideFrameLoad;
             
-            $"Total Body Load : {uniformPerMetre}".WriteLine();
+            $"Total Body Load : {bodyLoad}".WriteLine();
             
             // The body load is split evenly across supports, then halved between the inner and
             // outer side.
-            double supportLoad = uniformPerMetre / numberOfSupports / 2;
+            double supportLoad = bodyLoad / numberOfSupports / 2;
                         
             double supportWeight = Properties.Settings.Default.SupportWeight;
             
@@ -287,7 +287,7 @@ namespace CP_Load
                 outerPositions[i] = new Point3d(0, -800, 0);
             }
             
-            Point3d center = direction == "Left" ? new Point3d(0, ringLoad, 0) : new Point3d(0, -ringLoad, 0);
+            Point3d center = direction == "Left" ? new Point3d(0, ringRadius, 0) : new Point3d(0, -ringRadius, 0);
             int rot = direction == "Left" ? 1 : -1;
             
             Matrix3d? ocs = conId.GetTransformationMatrix();
