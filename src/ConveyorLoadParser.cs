@@ -5,12 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-using Autodesk.AutoCAD.ApplicationServices;
-
-using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 
@@ -86,14 +81,9 @@ namespace CP_Load
 
         private bool ScanNestedBlocks(out string errMsg)
         {
-            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
-
             errMsg = "";
 
-            ObjectId id = conId;
-
-            if (id == ObjectId.Null)
+            if (conId == ObjectId.Null)
             {
                 errMsg = "conveyor id is null";
 
@@ -104,13 +94,11 @@ namespace CP_Load
             {
                 try
                 {
-                    BlockReference bref;
-                    if (!(tr.GetObject(id, OpenMode.ForRead) is BlockReference declaration))
+                    if (!(tr.GetObject(conId, OpenMode.ForRead) is BlockReference bref))
                     {
                         errMsg = "conveyor getting from db is null";
                         return false;
                     }
-                    else { bref = declaration; }
 
                     BlockTableRecord btr = tr.GetObject(bref.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
 
@@ -130,8 +118,7 @@ namespace CP_Load
                             continue;
                         }
 
-                        LoadElement loadElement = null;
-                        if(TryGetLoadElement(elementReference.Name, out loadElement))
+                        if(TryGetLoadElement(elementReference.Name, out LoadElement loadElement))
                         {
                             loadElements.Add(new Tuple<LoadElement, ObjectId>(loadElement, objectId));
 
@@ -178,7 +165,7 @@ namespace CP_Load
             {
                 currName.Add(elements[i]);
 
-                string currNameString = string.Join("_", currName.ToArray());
+                string currNameString = string.Join("_", currName);
 
                 if (loadElementDefinitions.ContainsKey(currNameString))
                 {

@@ -4,19 +4,11 @@ using System.Windows;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 
-namespace Autodesk.AutoCAD.ApplicationServices.Core
-{
-    public static class Application
-    {
-        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
-    }
-}
-
 namespace Autodesk.AutoCAD.ApplicationServices
 {
     public static class Application
     {
-        public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
+        public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
         public static bool? ShowModalWindow(Window window) => window.ShowDialog();
     }
