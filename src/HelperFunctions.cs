@@ -71,7 +71,7 @@ namespace CP_Load
             int a = p.LoadX - xs; //Load x from Support S1
             // LoadY is measured from the centre line, so half the width is added. The halving is
             // integer division.
-            int b = p.LoadY + Math.Abs(loadWidth) / 2; //Load y from bottom+
+            int b = p.LoadY + width / 2; //Load y from bottom+
             double P = -p.LoadValue; //Point Load
             
             //Check the location of the point load, and set up moment restraint accordingly
@@ -114,9 +114,7 @@ namespace CP_Load
             double R4 = results[3];
             
             // Reactions are truncated toward zero, not rounded.
-            int[] r = new int[] { (int)R1, (int)R2, (int)R3, (int)R4 };
-            
-            return r;
+            return new int[] { (int)R1, (int)R2, (int)R3, (int)R4 };
         }
         
         /// <summary>
@@ -150,77 +148,67 @@ namespace CP_Load
 
             reg = new Regex(@"^(Left|Right)[0-9]{2}$");
             
-            var directionMatch = findPartMatch(name, reg);
+            string direction = findPartMatch(name, reg);
             
-            if (string.IsNullOrWhiteSpace(directionMatch))
+            if (string.IsNullOrWhiteSpace(direction))
             {
                 msg.AppendLine("Left/Right Parse Failed");
                 msg.ToString().WriteLine();
                 return true;
             }
             
-            string direction = directionMatch;
-            
             msg.AppendLine($"Curve Direction : {direction}");
             
             reg = new Regex(@"^(Left|Right)([0-9]{2})$");
             
-            var angleMatch = findPartMatch(name, reg, 2);
+            string angle = findPartMatch(name, reg, 2);
             
-            if (string.IsNullOrWhiteSpace(directionMatch))
+            if (string.IsNullOrWhiteSpace(direction))
             {
                 msg.AppendLine("Angle Parse Failed");
                 msg.ToString().WriteLine();
                 return true;
             }
                 
-            string angle = angleMatch;
-            
             msg.AppendLine($"Curve Angle : {angle}");
             
             reg = new Regex(@"^W([0-9]+)$");
             
-            var widthMatch = findPartMatch(name, reg);
+            string width = findPartMatch(name, reg);
             
-            if (string.IsNullOrWhiteSpace(widthMatch))
+            if (string.IsNullOrWhiteSpace(width))
             {
                 msg.AppendLine("Width Parse Failed");
                 msg.ToString().WriteLine();
                 return true;
             }
                 
-            string width = widthMatch;
-            
             msg.AppendLine($"Curve Width : {width}");
             
             reg = new Regex(@"^R([0-9]+)$");
             
-            var radiusMatch = findPartMatch(name, reg);
+            string radius = findPartMatch(name, reg);
             
-            if (string.IsNullOrWhiteSpace(radiusMatch))
+            if (string.IsNullOrWhiteSpace(radius))
             {
                 msg.AppendLine("Radius Parse Failed");
                 msg.ToString().WriteLine();
                 return true;
             }
             
-            string radius = radiusMatch;
-            
             msg.AppendLine($"Curve Radius : {radius}");
             
             reg = new Regex(@"^(Inner|Outer)(Head|Tail)$");
             
             // Group 0 keeps the whole part, for example "InnerHead".
-            var innerMatch = findPartMatch(name, reg, groupIndex: 0);
+            string innerOuter = findPartMatch(name, reg, groupIndex: 0);
             
-            if (string.IsNullOrWhiteSpace(innerMatch))
+            if (string.IsNullOrWhiteSpace(innerOuter))
             {
                 msg.AppendLine("Motor Position Parse Failed");
                 msg.ToString().WriteLine();
                 return true;
             }
-            
-            string innerOuter = innerMatch;
             
             msg.AppendLine($"Curve Motor Position : {innerOuter}");
             msg.ToString().WriteLine();
@@ -373,8 +361,7 @@ namespace CP_Load
                 {
                     Match match = pattern.Match(part);
                     
-                    string value = match.Groups[groupIndex].Value;
-                    return value;
+                    return match.Groups[groupIndex].Value;
                 }
             }
             
