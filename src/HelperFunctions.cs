@@ -163,7 +163,7 @@ namespace CP_Load
             
             string angle = findPartMatch(name, reg, 2);
             
-            if (string.IsNullOrWhiteSpace(direction))
+            if (string.IsNullOrWhiteSpace(angle))
             {
                 msg.AppendLine("Angle Parse Failed");
                 msg.ToString().WriteLine();
