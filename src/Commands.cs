@@ -101,7 +101,7 @@ namespace CP_Load
                 // dropped, so fewer supports than were picked can remain.
                 int? xon = HelperFunctions.GetXInOcs(id, conv_id);
 
-                if (xon != null && xon.HasValue)
+                if (xon.HasValue)
                 {
                     selectedLoc.Add(xon.Value);
                 }
@@ -115,7 +115,7 @@ namespace CP_Load
             // A single support leaves no segment to distribute loads over.
             if (selectedLoc.Count < 2)
             {
-                User_Functions.User_Handler.WriteLine($"not enough supports.");
+                User_Functions.User_Handler.WriteLine("not enough supports.");
                 return;
             }
            
@@ -153,7 +153,8 @@ namespace CP_Load
                 // supports.
                 int rightBoundary = (i == (selectedLoc.Count - 2)) ? 25000 : supports[i + 1];
 
-                // 2. extract all loading within this boundary : uniform load and point load                                                                                    // 3. calculate reactions based on the loadings
+                // 2. extract all loading within this boundary : uniform load and point load
+                // 3. calculate reactions based on the loadings
                 var onSegmentLoads = processor.ExtractPointLoads(leftBoundary, rightBoundary, liveLoad + sideFrameLoad);
 
                 foreach (PointLoad pl in onSegmentLoads)

@@ -113,7 +113,7 @@ namespace CP_Load
                     // The clipped uniform load becomes one point load at the middle of the
                     // overlap; with 2000 of overlap, a value of 0.5 and an extra 24, this gives
                     // 2000 × 0.524 = 1048.
-                    double lv = (we - ws) * 1 * (ul.LoadValue + addtionalUniformLoad / 1000);
+                    double lv = (we - ws) * (ul.LoadValue + addtionalUniformLoad / 1000);
 
                     PointLoad pt = new PointLoad((ws + we) / 2, 0, lv);
 
@@ -124,7 +124,7 @@ namespace CP_Load
 
             // Segment and uniform loads are merged, so they are re-sorted by x for the printed
             // listing.
-            ptLoads.Sort(new Comparison<PointLoad>((x, y) => x.LoadX.CompareTo(y.LoadX)));
+            ptLoads.Sort((x, y) => x.LoadX.CompareTo(y.LoadX));
 
             foreach(PointLoad pl in ptLoads)
             {
