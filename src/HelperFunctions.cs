@@ -1,16 +1,12 @@
 using System;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.Internal;
-using Autodesk.AutoCAD.Internal.DatabaseServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
 using System.Collections.Generic;
 using MathNet.Numerics.LinearAlgebra;
-using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
 using System.Text;
 using System.Text.RegularExpressions;
-using CP_Load;
 using Entity_Functions;
 using Block_Functions;
 using User_Functions;

@@ -26,15 +26,3 @@ namespace Autodesk.AutoCAD.Runtime
         public string DxfName { get; }
     }
 }
-
-// HelperFunctions.cs imports these namespaces without using a type of them; each holds one
-// empty type so that the namespace exists.
-namespace Autodesk.AutoCAD.Colors
-{
-    public sealed class Color { }
-}
-
-namespace Autodesk.AutoCAD.Internal.DatabaseServices
-{
-    internal static class NamespaceHolder { }
-}
