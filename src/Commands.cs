@@ -99,11 +99,11 @@ namespace CP_Load
 
                 // Supports whose position cannot be resolved in the conveyor's own coordinates are
                 // dropped, so fewer supports than were picked can remain.
-                int? xon = HelperFunctions.GetXInOcs(id, conv_id);
+                int? xInOcs = HelperFunctions.GetXInOcs(id, conv_id);
 
-                if (xon.HasValue)
+                if (xInOcs.HasValue)
                 {
-                    selectedLoc.Add(xon.Value);
+                    selectedLoc.Add(xInOcs.Value);
                 }
 
             }
